@@ -1,0 +1,3 @@
+namespace FTPBackup {
+	public delegate void DiagEventHandler(object sender, FolderTree.DiagEventArgs e);
+}
