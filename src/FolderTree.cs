@@ -31,6 +31,8 @@ namespace FTPBackup {
 			if (node.Nodes.Count != 0) {
 				foreach (DirTreeNode tn in node.Nodes) {
 					tn.Checked = true;
+					CheckedNodes.Remove(tn);
+					UncheckedNodes.Remove(tn);
 					CheckChildren(tn);
 				}
 			}
@@ -47,11 +49,13 @@ namespace FTPBackup {
 					children++;
 				}
 
-				// When every sibling is checked, the parent is listed in place of the node that
-				// completed the set.
+				// When every sibling is checked, the parent is listed in place of all its
+				// children.
 				if (children == node.Parent.Nodes.Count) {
 					CheckedNodes.Add(node.Parent);
-					CheckedNodes.Remove(node);
+					foreach (DirTreeNode tn in node.Parent.Nodes) {
+						CheckedNodes.Remove(tn);
+					}
 					node.Parent.Checked = true;
 					CheckParents(node.Parent);
 				}
@@ -181,6 +185,12 @@ namespace FTPBackup {
 				CheckedNodes.Remove(node.Parent);
 				UncheckedNodes.Add(node.Parent);
 				node.Parent.Checked = false;
+				// The children that stay checked are listed in the parent's place.
+				foreach (DirTreeNode tn in node.Parent.Nodes) {
+					if (tn.Checked) {
+						CheckedNodes.Add(tn);
+					}
+				}
 				UncheckParents(node.Parent);
 			}
 		}

@@ -103,5 +103,31 @@ namespace FTPBackup {
 			Assert.Equal(new object[] { a }, tree.UncheckedNodes.ToArray());
 			Assert.Empty(tree.CheckedNodes);
 		}
+
+		[Fact]
+		public void CheckTalliesListEachCheckedBranchOnce() {
+			FolderTree.DirTreeNode r = Root("a/b/c1", "a/b/c2", "a/b/c3");
+			r.AddSubNodes(r);
+			r.Expand();
+			TreeNode a = r.Nodes[0];
+			a.Expand();
+			TreeNode b = a.Nodes[0];
+			b.Expand();
+			TreeNode[] c = b.Nodes.Cast<TreeNode>().OrderBy(n => n.Text).ToArray();
+
+			c[0].Checked = true;
+			c[1].Checked = true;
+			c[2].Checked = true;
+			Assert.Equal(new object[] { r }, tree.CheckedNodes.ToArray());
+			Assert.Empty(tree.UncheckedNodes);
+
+			c[0].Checked = false;
+			Assert.Equal(new[] { c[1], c[2] }, tree.CheckedNodes.Cast<TreeNode>().OrderBy(n => n.Text));
+			Assert.Equal(new object[] { c[0], b, a, r }, tree.UncheckedNodes.ToArray());
+
+			b.Checked = true;
+			Assert.Equal(new object[] { b }, tree.CheckedNodes.ToArray());
+			Assert.Equal(new object[] { a, r }, tree.UncheckedNodes.ToArray());
+		}
 	}
 }
