@@ -129,7 +129,7 @@ namespace FTPBackup {
 			}
 
 			EndUpdate();
-			Cursor.Current = Cursors.WaitCursor;
+			Cursor.Current = Cursors.Default;
 		}
 
 		public void PopulateSubnodes(DirTreeNode tn) {
@@ -289,7 +289,15 @@ namespace FTPBackup {
 
 						node.Nodes.Add(file);
 					}
-				} catch {
+				} catch (Exception exception) {
+					// A node in no FolderTree yet (a drive that GetDrives did not add) has no one
+					// to tell.
+					FolderTree tree = node.TreeView as FolderTree;
+
+					if (tree != null) {
+						tree.OnDiagEvent(new DiagEventArgs("AddSubNodes", node.FullPath,
+							exception.GetType().Name, exception.Message));
+					}
 				}
 			}
 		}

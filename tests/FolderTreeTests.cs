@@ -3,6 +3,7 @@
 
 namespace FTPBackup {
 	using System;
+	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
 	using System.Windows.Forms;
@@ -79,6 +80,7 @@ namespace FTPBackup {
 			root.AddSubNodes(root);
 			FolderTree.DirTreeNode folder = (FolderTree.DirTreeNode)root.Nodes[0];
 			FolderTree.DirTreeNode file = (FolderTree.DirTreeNode)root.Nodes[1];
+			tree.DiagEvent += (sender, e) => Assert.Fail(e.Section + ": " + e.Details);
 
 			tree.PopulateSubnodes(folder);
 			tree.PopulateSubnodes(folder);
@@ -128,6 +130,24 @@ namespace FTPBackup {
 			b.Checked = true;
 			Assert.Equal(new object[] { b }, tree.CheckedNodes.ToArray());
 			Assert.Equal(new object[] { a, r }, tree.UncheckedNodes.ToArray());
+		}
+
+		[Fact]
+		public void AddSubNodesReportsAFolderThatIsGoneOnlyFromATree() {
+			string gone = Path.Combine(dir, "gone");
+			FolderTree.DirTreeNode root = new FolderTree.DirTreeNode(gone);
+			List<FolderTree.DiagEventArgs> events = new List<FolderTree.DiagEventArgs>();
+			tree.DiagEvent += (sender, e) => events.Add(e);
+
+			root.AddSubNodes(root);
+			Assert.Empty(events);
+
+			tree.Nodes.Add(root);
+			root.AddSubNodes(root);
+			FolderTree.DiagEventArgs diag = Assert.Single(events);
+			Assert.Equal("AddSubNodes", diag.Method);
+			Assert.Equal(gone, diag.Section);
+			Assert.Empty(root.Nodes);
 		}
 	}
 }
