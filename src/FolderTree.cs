@@ -53,6 +53,7 @@ namespace FTPBackup {
 				// children.
 				if (children == node.Parent.Nodes.Count) {
 					CheckedNodes.Add(node.Parent);
+					UncheckedNodes.Remove(node.Parent);
 					foreach (DirTreeNode tn in node.Parent.Nodes) {
 						CheckedNodes.Remove(tn);
 					}
