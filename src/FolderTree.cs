@@ -64,20 +64,20 @@ namespace FTPBackup {
 		}
 
 		private void GenerateIcons() {
-			System.Resources.ResourceManager resMagr =
+			System.Resources.ResourceManager resourceManager =
 				new System.Resources.ResourceManager("FTPBackup.Icons",
 				System.Reflection.Assembly.GetExecutingAssembly());
-			ImageList iconsMgr = new ImageList();
+			ImageList icons = new ImageList();
 
 			try {
-				iconsMgr.Images.Add((System.Drawing.Icon)resMagr.GetObject("hd"));
-				iconsMgr.Images.Add((System.Drawing.Icon)resMagr.GetObject("folder"));
-				iconsMgr.Images.Add((System.Drawing.Icon)resMagr.GetObject("files"));
+				icons.Images.Add((System.Drawing.Icon)resourceManager.GetObject("hd"));
+				icons.Images.Add((System.Drawing.Icon)resourceManager.GetObject("folder"));
+				icons.Images.Add((System.Drawing.Icon)resourceManager.GetObject("files"));
 			} catch (Exception exception) {
 				MessageBox.Show(exception.ToString());
 			}
 
-			ImageList = iconsMgr;
+			ImageList = icons;
 		}
 
 		public void GetDrives() {
